@@ -1,0 +1,3 @@
+using Brarovo.Front.Api.ElzabCashRegisterPlugin.Attributes;
+
+[assembly: BuildDateTime("24.09.2025")]

@@ -1,0 +1,12 @@
+namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Enums
+{
+	/// <summary>
+	/// Service commands sent to the register outside normal receipt printing.
+	/// </summary>
+	internal enum DirectIoCommands
+	{
+		PrintLastReceipt,
+		PrintDiagnosticInfo,
+		PrintReportByDate
+	}
+}
