@@ -94,9 +94,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             PluginContext.Log.Info($@"{MethodBase.GetCurrentMethod().Name} :: '{DeviceName} ({DeviceId})' started.");
             try
             {
-                // An unknown command code leaves the enum at its default value, and the switch
-                // then does nothing.
-                Enum.TryParse(task.CommandCode, out DirectIoCommands commandName);
+                // An unknown command code does nothing.
+                if (!Enum.TryParse(task.CommandCode, out DirectIoCommands commandName))
+                    return result;
 
                 switch (commandName)
                 {

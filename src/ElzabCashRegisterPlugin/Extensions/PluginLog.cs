@@ -70,6 +70,34 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Extensions
             LogMessage(BaseMessage(functionName, lineNumber, filename), $"{errorText}: ERROR: {errorText}:{Serialize(data)}", log.Error);
         }
 
+        /// <summary>
+        /// Forms with the text or the exception as receiver, for calls such as "...".StartMethod(log).
+        /// </summary>
+        public static void StartMethod(this string text, ILog log, [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+        {
+            log.StartMethod(text, null, false, functionName, lineNumber, filename);
+        }
+
+        public static void FinishMethod(this string text, ILog log, [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+        {
+            log.FinishMethod(text, null, false, functionName, lineNumber, filename);
+        }
+
+        public static void DebugInfo(this string text, ILog log, [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+        {
+            log.DebugInfo(text, null, functionName, lineNumber, filename);
+        }
+
+        public static void DebugError(this string text, ILog log, Exception ex, [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+        {
+            log.DebugError(text, ex, functionName, lineNumber, filename);
+        }
+
+        public static void DebugError(this Exception ex, ILog log, string text, [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+        {
+            log.DebugError(text, ex, functionName, lineNumber, filename);
+        }
+
         private static string Serialize(object data, bool ignorePassword = false)
         {
             if (data == null)

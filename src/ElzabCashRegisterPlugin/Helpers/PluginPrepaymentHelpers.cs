@@ -6,7 +6,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 {
     internal static class PluginPrepaymentHelpers
     {
-        internal static List<string> GetPrintCashierAndPrePayments(ChequeTask chequeTask)
+        internal static List<string> GetPrintCashierAndPrePayments(this ChequeTask chequeTask)
         {
             var list = new List<string>();
 
@@ -18,12 +18,12 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
             return list;
         }
 
-        internal static bool IsTherePrepayment(ChequeTask chequeTask)
+        internal static bool IsTherePrepayment(this ChequeTask chequeTask)
         {
             return chequeTask.PrepaymentIds.Count > 0;
         }
 
-        internal static bool IsOrderPrepayments(ChequeTask chequeTask)
+        internal static bool IsOrderPrepayments(this ChequeTask chequeTask)
         {
             return chequeTask.PrepaymentSum > 0;
         }

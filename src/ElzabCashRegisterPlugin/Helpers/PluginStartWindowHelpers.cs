@@ -1,5 +1,5 @@
 using Brarovo.Front.Api.ElzabCashRegisterPlugin.Resourses;
-using Brarovo.Front.Api.Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisters.Windows.View;
+using Brarovo.Front.Api.ElzabCashRegisterPlugin.Windows.View;
 using System;
 using System.Threading;
 using System.Windows;

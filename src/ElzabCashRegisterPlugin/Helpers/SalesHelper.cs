@@ -52,7 +52,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
             return chequeTask.IsRefund;
         }
 
-        internal static int GetPercentage(ChequeTask chequeTask, AdjustmentType subTotalType)
+        internal static int GetPercentage(this ChequeTask chequeTask, AdjustmentType subTotalType)
         {
             // Lines with a null price or amount add 0.
             var price = chequeTask.Sales.Sum(x => x.Price * x.Amount ?? 0);

@@ -4,9 +4,9 @@ using System.Linq;
 
 namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 {
-    sealed class SalesValidator
+    static class SalesValidator
     {
-        internal static bool ValidateSaleSum(ChequeSale sale)
+        internal static bool ValidateSaleSum(this ChequeSale sale)
         {
             // Sales with no sum are skipped by callers, which only log it in debug mode.
             if (sale.Sum == null)
@@ -17,7 +17,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
             return true;
         }
 
-        internal static bool ValidateCustomer(OrganizationDetailsInfo customerDetailsInfo)
+        internal static bool ValidateCustomer(this OrganizationDetailsInfo customerDetailsInfo)
         {
             if (customerDetailsInfo == null)
                 return false;
@@ -37,14 +37,14 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
             return cashSum >= transactionSum;
         }
 
-        internal static bool HasIncrease(ChequeTask chequeTask)
+        internal static bool HasIncrease(this ChequeTask chequeTask)
         {
             // Sums the adjustment across all lines, so positive and negative lines that cancel out
             // report none.
             return chequeTask.Sales.Sum(x => x.IncreaseSum) != 0;
         }
 
-        internal static bool HasDiscount(ChequeTask chequeTask)
+        internal static bool HasDiscount(this ChequeTask chequeTask)
         {
             return chequeTask.Sales.Sum(x => x.DiscountSum) != 0;
         }
