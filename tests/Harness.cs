@@ -44,10 +44,15 @@ namespace ElzabCashRegisterPlugin.Tests
         public ICashRegister CreateComDevice(Action<CashRegisterSettings> choose = null)
             => Host.CreateCashRegister(Factory, settings =>
             {
-                settings.Get<DeviceNumberSetting>("ComPortSetting").Value = 1;
-                settings.Choose("ElzabCashRegisteCOMBaudRate", "9600");
+                ChooseCom(settings);
                 choose?.Invoke(settings);
             });
+
+        public static void ChooseCom(DeviceSettings settings)
+        {
+            settings.Get<DeviceNumberSetting>("ComPortSetting").Value = 1;
+            settings.Choose("ElzabCashRegisteCOMBaudRate", "9600");
+        }
 
         public Order AddOrder()
         {

@@ -71,27 +71,12 @@ namespace Brarovo.Front.Api.Host
             return provider;
         }
 
-        /// <summary>
-        /// Makes a device as a host does: its own copy of the factory's default settings with the user's
-        /// choices, Create, then Setup.
-        /// </summary>
-        public ICashRegister CreateCashRegister(ICashRegisterFactory factory, Action<CashRegisterSettings> choose)
+        /// <summary>The host's own copy of the factory's default settings, for a new device.</summary>
+        public CashRegisterSettings NewDeviceSettings(ICashRegisterFactory factory)
         {
-            var settings = CopyOf((CashRegisterSettings)factory.DefaultDeviceSettings);
-            choose(settings);
-            settings.DeviceId = Guid.NewGuid();
-            var cashRegister = factory.Create(settings.DeviceId, settings);
-            cashRegister.Setup(settings);
-            return cashRegister;
-        }
-
-        private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-
-        private static T Clone<T>(T item) => (T)MemberwiseCloneMethod.Invoke(item, null);
-
-        private static CashRegisterSettings CopyOf(CashRegisterSettings defaults)
-        {
+            var defaults = (CashRegisterSettings)factory.DefaultDeviceSettings;
             var copy = Clone(defaults);
+            copy.DeviceId = Guid.NewGuid();
             copy.Settings = defaults.Settings.Select(setting =>
             {
                 var settingCopy = Clone(setting);
@@ -101,6 +86,20 @@ namespace Brarovo.Front.Api.Host
             }).ToList();
             return copy;
         }
+
+        /// <summary>Makes a device as a host does: new settings with the user's choices, Create, then Setup.</summary>
+        public ICashRegister CreateCashRegister(ICashRegisterFactory factory, Action<CashRegisterSettings> choose)
+        {
+            var settings = NewDeviceSettings(factory);
+            choose(settings);
+            var cashRegister = factory.Create(settings.DeviceId, settings);
+            cashRegister.Setup(settings);
+            return cashRegister;
+        }
+
+        private static readonly MethodInfo MemberwiseCloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        private static T Clone<T>(T item) => (T)MemberwiseCloneMethod.Invoke(item, null);
     }
 
     /// <summary>The user's choices on a device settings form.</summary>
