@@ -48,10 +48,40 @@ namespace ElzabCashRegisterPlugin.Tests
                 choose?.Invoke(settings);
             });
 
+        /// <summary>The user edits the device's settings: the host hands it a new copy with the choices.</summary>
+        public void Reconfigure(ICashRegister device, Action<CashRegisterSettings> choose)
+        {
+            var settings = Host.NewDeviceSettings(Factory);
+            settings.DeviceId = device.DeviceId;
+            ChooseCom(settings);
+            choose(settings);
+            device.Setup(settings);
+        }
+
         public static void ChooseCom(DeviceSettings settings)
         {
             settings.Get<DeviceNumberSetting>("ComPortSetting").Value = 1;
             settings.Choose("ElzabCashRegisteCOMBaudRate", "9600");
+        }
+
+        public PaymentScreenButton NipButton => Host.Operations.PaymentScreenButtons.Single();
+
+        public static void SendNipToKsef(DeviceSettings settings, bool on = true)
+            => settings.Get<DeviceBooleanSetting>("SendNIPDocumentToKSeF").Value = on;
+
+        /// <summary>The cashier opens the order, presses "N" and types the NIP.</summary>
+        public void EnterNip(Order order, string nip)
+        {
+            Host.Notifications.ShowOrderEditScreen(order);
+            View.KeyboardAnswers.Enqueue(nip);
+            Host.Operations.Press(NipButton, order, View);
+        }
+
+        /// <summary>What the order edit screen shows: the "N" button pressed when a NIP is stored.</summary>
+        public bool ShowsNip(Order order)
+        {
+            Host.Notifications.ShowOrderEditScreen(order);
+            return NipButton.IsPressed;
         }
 
         public Order AddOrder()
