@@ -56,6 +56,7 @@ namespace ElzabCashRegisterPlugin.Tests
                 Harness.Sale("Beer", 8.50m, 2, "1", beer.Id),
                 Harness.Sale("Bottle", 0.50m, 2, "1", bottle.Id),
                 Harness.Sale("Soup", 12.00m, 1, "2"));
+            cheque.Sales.Add(new ChequeSale { Name = "Note without a sum", Amount = 1 });
             cheque.Sales[0].DiscountSum = 3;
             cheque.EInvoiceType = EInvoiceType.Customer1;
             cheque.CustomerDetailsInfo = new OrganizationDetailsInfo { Code = Nip };
