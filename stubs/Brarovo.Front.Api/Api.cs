@@ -86,9 +86,7 @@ namespace Brarovo.Front.Api.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class PluginLicenseModuleIdAttribute : Attribute
     {
-        public PluginLicenseModuleIdAttribute(int moduleId) => ModuleId = moduleId;
-
-        public int ModuleId { get; }
+        public PluginLicenseModuleIdAttribute(int moduleId) { }
     }
 }
 
@@ -107,9 +105,7 @@ namespace Brarovo.Front.Api.Exceptions
 
     public class PaymentActionFailedException : DeviceException
     {
-        public PaymentActionFailedException(string message, bool canRetry) : base(message) => CanRetry = canRetry;
-
-        public bool CanRetry { get; }
+        public PaymentActionFailedException(string message, bool canRetry) : base(message) { }
     }
 
     public class PluginSettingsException : Exception
