@@ -1,6 +1,6 @@
 // Plain in-memory stand-in of the host program (the real point-of-sale front cannot be had here). It
 // fills PluginContext, keeps what the plug-in hands it, answers dialogs with what a test queued, and
-// starts the plug-in the one way that runs under Mono (shared/DESIGN.md): the plug-in's own
+// starts the plug-in the one way that runs under Mono: the plug-in's own
 // DIContainer.RegisterServices and each hosted service's own Subscribe, leaving out the WPF dispatcher.
 using System;
 using System.Collections.Generic;

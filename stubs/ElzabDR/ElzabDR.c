@@ -1,7 +1,7 @@
 /*
  * Stand-in of the Elzab printer's vendor driver library (lib\ElzabDR.dll), which cannot be had here.
- * A virtual fiscal printer with exactly the functions the plug-in calls through lib/ElzabDR.cs
- * (shared/DESIGN.md). Units follow the callers: money in hundredths, quantities with MP decimal
+ * A virtual fiscal printer with exactly the functions the plug-in calls through lib/ElzabDR.cs.
+ * Units follow the callers: money in hundredths, quantities with MP decimal
  * digits, percents in hundredths of a percent. Every printed line goes to the journal file named by
  * ELZABDR_JOURNAL, else ElzabDR-journal.txt in the working folder. Every call answers 0 on success and
  * a non-zero code, explained by pErrMessage, when it is misused.
