@@ -70,16 +70,22 @@ namespace ElzabCashRegisterPlugin.Tests
                 "KAUCJA POBRANA Bottle 2 x 0.50 = 1.00",
                 "Soup 1.000 pcs x 12.00 = 12.00 B",
                 "gotówka 20.00", "20", "Carta 7.00", "7",
-                "Предоплата 17 : Transfer : 5",
                 "NIP nabywcy: " + Nip,
                 "RABAT 10.00% -2.90",
                 "SUMA PLN 26.10",
-            }, _harness.Journal.Take(12));
+            }, _harness.Journal.Take(11));
             Assert.Equal(before.TotalIncomeSum + 26.10m, result.TotalIncomeSum);
             Assert.Equal(before.CashSum + 21.00m, result.CashSum);
             var data = _harness.Host.Operations.ExternalData;
             Assert.Equal(Nip, data.Single(x => x.Key == "NIP" && x.Order == _order).Item.Value);
             Assert.Equal("{\"NIP\":\"" + Nip + "\",\"TypeDocument\":\"Чек по NIP:\"}", data.Single(x => x.Key == "Report").Item.Value);
+
+            // The order's prepayment lines are printed only for a cheque with prepayments.
+            var printed = _harness.Journal.Length;
+            cheque.PrepaymentIds.Add(Guid.NewGuid());
+            cheque.PrepaymentSum = 5;
+            Do(device, cheque);
+            Assert.Contains("Предоплата 17 : Transfer : 5", _harness.Journal.Skip(printed));
         }
 
         [Fact]
@@ -142,7 +148,7 @@ namespace ElzabCashRegisterPlugin.Tests
         }
 
         [Fact]
-        public void SendInvoice_IsAnInvoiceOnlyWhileKsefSendingIsOn()
+        public void SendInvoice_IsAnInvoiceOnlyWhileKsefSendingIsOff()
         {
             var device = _harness.CreateComDevice();
             var cheque = Harness.Cheque(_order, 10, 0, Harness.Sale("Tea", 10, 1));
@@ -154,7 +160,7 @@ namespace ElzabCashRegisterPlugin.Tests
             _harness.Reconfigure(device, s => Harness.SendNipToKsef(s));
             Do(device, cheque);
 
-            Assert.Equal(new[] { "----- PARAGON FISKALNY -----", "----- FAKTURA -----" }, _harness.Journal.Where(x => x.StartsWith("-----")));
+            Assert.Equal(new[] { "----- FAKTURA -----", "----- PARAGON FISKALNY -----" }, _harness.Journal.Where(x => x.StartsWith("-----")));
         }
 
         [Fact]

@@ -31,11 +31,10 @@ namespace ElzabCashRegisterPlugin.Tests
         [Fact]
         public void TcpDevice_StartsWorking()
         {
-            // The address passes through int.Parse: 2130706433 is this machine, 127.0.0.1.
             var device = _harness.Host.CreateCashRegister(_harness.Factory, settings =>
             {
                 settings.Choose("DeviceConnectionChoiceSetting", "TCP/IP");
-                settings.Get<DeviceStringSetting>("ElzabCashIPAddress").Value = "2130706433";
+                settings.Get<DeviceStringSetting>("ElzabCashIPAddress").Value = "127.0.0.1";
                 settings.Get<DeviceNumberSetting>("ElzabCashIPPort").Value = 6001;
             });
 
@@ -85,8 +84,11 @@ namespace ElzabCashRegisterPlugin.Tests
             Assert.Equal("*** ANULOWANY ***", _harness.Journal.Last());
             Assert.Contains(_harness.Host.Log.Lines, x => x.Contains("ErrorMessage Invalid argument"));
 
+            Assert.Equal(0, ElzabDR.ReceiptBegin()); // a receipt is left open on the printer
+            Assert.Throws<PaymentActionFailedException>(() => device.DoPayIn(new PayInTask { Sum = 1 }, null, _harness.View));
+
             device.Stop();
-            Assert.Throws<PaymentActionFailedException>(() => device.DoPayOut(new PayOutTask { Sum = 1 }, null, _harness.View));
+            Assert.Throws<PaymentActionFailedException>(() => device.DoBillCheque(new BillTask(), _harness.View));
             Assert.Contains(_harness.Host.Log.Lines, x => x.Contains("ErrorMessage Port is not open"));
         }
 

@@ -41,6 +41,7 @@ namespace ElzabCashRegisterPlugin.Tests
             Assert.True(_harness.ShowsNip(order));
 
             _harness.Host.Operations.Press(_harness.NipButton, order, _harness.View);
+            Assert.False(_harness.NipButton.IsPressed);
             Assert.False(_harness.ShowsNip(order));
         }
 

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Brarovo.Front.Api.Data.Device.Settings;
+using Brarovo.Front.Api.ElzabCashRegisterPlugin.Extensions;
 using Brarovo.Front.Api.Host;
 using Xunit;
 
@@ -64,6 +65,17 @@ namespace ElzabCashRegisterPlugin.Tests
                 (Thread.CurrentThread.CurrentCulture, Thread.CurrentThread.CurrentUICulture) = before;
                 CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
             }
+        }
+
+        [Fact]
+        public void Log_LeavesThePasswordOut_WhenAskedTo()
+        {
+            var log = new HostLog();
+
+            log.StartMethod("login", new { User = "anna", Password = "secret" }, ignorePassword: true);
+
+            Assert.Contains("\"User\":\"anna\"", log.Lines.Single());
+            Assert.DoesNotContain("secret", log.Lines.Single());
         }
     }
 }

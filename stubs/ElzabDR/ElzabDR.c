@@ -22,7 +22,7 @@ static const char *messages[] = {
     "Port is not open",
     "No document is open",
     "A document is already open",
-    "Port number must be positive",
+    "Port number must not be zero",
     "Unknown STX command",
     "Date out of range",
     "No receipt has been printed yet",
@@ -95,10 +95,11 @@ static void open_document(int type, const char *title)
     print_line("----- %s -----", title);
 }
 
+/* Over TCP/IP, PortNo is the address as one integer, its first octet highest, and may be negative. */
 API int CommunicationInit(int PortNo, int Speed, int Timeout)
 {
     (void)Speed; (void)Timeout;
-    if (PortNo <= 0) return E_BADPORT;
+    if (PortNo == 0) return E_BADPORT;
     port_open = 1;
     return E_OK;
 }

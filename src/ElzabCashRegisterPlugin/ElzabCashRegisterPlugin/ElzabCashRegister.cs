@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
 
@@ -160,14 +161,15 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             // Item type 0 is a deposit and 1 is a withdrawal. The whole sum is passed as a single
             // item of quantity 1.
             int inOut = !isPayIn ? OUT_CASH : IN_CASH;
-            ElzabDR.ReceiptBegin();
+            FiscalCommand(() => ElzabDR.ReceiptBegin());
             FiscalCommand(() => ElzabDR.PackageItemWithName(inOut, !isPayIn ? Resource.CashWithdrawal ?? "" : Resource.CashDeposit ?? "", Discount, sum.ToInt()));
-            ElzabDR.ReceiptEnd(ZERO);
+            FiscalCommand(() => ElzabDR.ReceiptEnd(ZERO));
         }
 
         public CashRegisterResult DoPayOut(PayOutTask task, IUser cashier, IViewManager viewManager)
         {
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} {task.Sum} :: started.");
+            CheckStarted();
             PluginContext.Log.InfoFormat("Device: '{0} ({1})'. PayOut.", DeviceName, DeviceId);
 
             PayInOut(task.Sum, false);
@@ -253,9 +255,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             }
             catch (DeviceException ex)
             {
-                // Here the result code of ReceiptCancel, not the original failure, is what gets
-                // translated into the logged message.
-                ElzabDR.pErrMessage(ElzabDR.ReceiptCancel(), ElzabCashRegister._errorMessage);
+                // The logged message is that of the failed command's code, not of ReceiptCancel.
+                ElzabDR.ReceiptCancel();
+                ElzabDR.pErrMessage(_errorCode, ElzabCashRegister._errorMessage);
                 PluginContext.Log.Error($"{MethodBase.GetCurrentMethod().Name} ::_errorMessage {_errorMessage}", ex);
                 throw new PaymentActionFailedException(Resource.ResourceManager.GetString("CommandNotExecutedString"), false);
             }
@@ -342,9 +344,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
                 return Replacement(chequeTask);
             }
 
-            // This only runs when NIP documents are not sent. Then a NIP may come from the NIP
+            // This only runs when NIP documents are sent. Then a NIP may come from the NIP
             // manager or from the customer, and supplying both stops the sale.
-            if (SalesHelper.IsNipDocumentSendingDisabled(_elzabCashRegisterSettings.SendNipDocumentToKsef.Value))
+            if (!SalesHelper.IsNipDocumentSendingDisabled(_elzabCashRegisterSettings.SendNipDocumentToKsef.Value))
             {
                 EnsureSingleNipSource(chequeTask.EInvoiceType, chequeTask.OrderId);
             }
@@ -468,14 +470,14 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             {
                 _log.DebugInfo($"ElzabDR.pFillPayment(1, gotówka, {x.Sum.ToInt()},{WITHOUT_SURRENDER})");
                 FiscalCommand(() => ElzabDR.pFillPayment(1, "gotówka", x.Sum.ToInt(), WITHOUT_SURRENDER));
-                ElzabDR.pFillLines(SMD_CASH, string.Format("{0}", x.Sum), out _);
+                FiscalCommand(() => ElzabDR.pFillLines(SMD_CASH, string.Format("{0}", x.Sum), out _));
             });
 
             chequeTask.CardPayments.ForEach(x =>
             {
                 _log.DebugInfo($"ElzabDR.FillPaymentSTX({PAYMENT_METHOOD}, {PaymentMode.Carta}, {x.Sum.ToInt()},{WITHOUT_SURRENDER}, {PAYMENT_METHOOD})");
                 FiscalCommand(() => ElzabDR.FillPaymentSTX(PAYMENT_METHOOD, "Carta", x.Sum.ToInt(), WITHOUT_SURRENDER, PAYMENT_METHOOD));
-                ElzabDR.pFillLines(SMD_CART, string.Format("{0}", x.Sum), out _);
+                FiscalCommand(() => ElzabDR.pFillLines(SMD_CART, string.Format("{0}", x.Sum), out _));
             });
 
             _log.FinishMethod();
@@ -906,17 +908,17 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             _log.StartMethod();
             try
             {
-                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.RefundCheque ?? "", "", ZERO, ZERO, ZERO, ZERO);
+                FiscalCommand(() => ElzabDR.addNonFiscalPrintoutLineSTX(Resource.RefundCheque ?? "", "", ZERO, ZERO, ZERO, ZERO));
 
                 foreach (Data.Device.Tasks.ChequeSale sale in chequeTask.Sales)
                 {
                     // Each line shows amount * price = value. For example, an amount of 2 at a
                     // price of 3.50 prints "2  * 3.50 = 7.00".
-                    ElzabDR.addNonFiscalPrintoutLineSTX(sale.Name, string.Format("{0}  * {1} = {2}", sale.Amount, sale.Price, sale.Price * sale.Amount), ZERO, _defaultAmount, ZERO, ZERO);
+                    FiscalCommand(() => ElzabDR.addNonFiscalPrintoutLineSTX(sale.Name, string.Format("{0}  * {1} = {2}", sale.Amount, sale.Price, sale.Price * sale.Amount), ZERO, _defaultAmount, ZERO, ZERO));
                 }
 
-                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.SUMAPLU ?? "", $"{chequeTask.ResultSum}", ZERO, ZERO, ZERO, ZERO);
-                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.Funds ?? "", $"-{chequeTask.ResultSum}", ZERO, ZERO, ZERO, ZERO);
+                FiscalCommand(() => ElzabDR.addNonFiscalPrintoutLineSTX(Resource.SUMAPLU ?? "", $"{chequeTask.ResultSum}", ZERO, ZERO, ZERO, ZERO));
+                FiscalCommand(() => ElzabDR.addNonFiscalPrintoutLineSTX(Resource.Funds ?? "", $"-{chequeTask.ResultSum}", ZERO, ZERO, ZERO, ZERO));
             }
             catch (DeviceException ex)
             {
@@ -1177,7 +1179,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             {
                 // Each markup element becomes one non-fiscal line. Formatting inside the markup is
                 // not carried over.
-                ElzabDR.addNonFiscalPrintoutLineSTX(line.Value, "", ZERO, _defaultAmount, ZERO, 0);
+                FiscalCommand(() => ElzabDR.addNonFiscalPrintoutLineSTX(line.Value, "", ZERO, _defaultAmount, ZERO, 0));
             }
             FiscalCommand(() =>
             {
@@ -1294,9 +1296,10 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             else
             {
                 PluginContext.Log.Info($"{MethodBase.GetCurrentMethod().Name} :: Connecting by TCP/IP to {_ipAddress}:{_ipPort}");
-                // On TCP/IP the address string is passed through int.Parse, so an address that is
-                // not a plain integer throws and the start fails.
-                _errorCode = ElzabDR.CommunicationInit(int.Parse(_ipAddress), _ipPort, DEFAULT_TIMEOUT);
+                // On TCP/IP the address (dotted, or one plain integer) is passed as one integer, its
+                // first octet highest: 127.0.0.1 is 2130706433. An address that cannot be parsed
+                // throws and the start fails.
+                _errorCode = ElzabDR.CommunicationInit(IPAddress.NetworkToHostOrder(BitConverter.ToInt32(IPAddress.Parse(_ipAddress).GetAddressBytes(), 0)), _ipPort, DEFAULT_TIMEOUT);
             }
 
             if (_errorCode != 0)

@@ -1,7 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Extensions
@@ -107,7 +109,15 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Extensions
 
             // The leading newline puts the JSON on its own line. Null data adds nothing, not even
             // the newline.
-            return "\n" + JsonConvert.SerializeObject(data, ForSending);
+            if (!ignorePassword)
+                return "\n" + JsonConvert.SerializeObject(data, ForSending);
+
+            // With ignorePassword, every property whose name holds "password" is left out.
+            var json = JToken.FromObject(data, JsonSerializer.Create(ForSending));
+            (json as JContainer)?.Descendants().OfType<JProperty>()
+                .Where(x => x.Name.IndexOf("password", StringComparison.OrdinalIgnoreCase) >= 0).ToList()
+                .ForEach(x => x.Remove());
+            return "\n" + json.ToString(Formatting.None);
         }
 
         private static void LogMessage(string baseMessage, string content, Action<string> logMethod)

@@ -131,10 +131,11 @@ M172 88 L184 88 Q190 88 190 85 Q190 82 184 82 L172 82 Z";
 		{
 			_log.StartMethod();
 			
-			// A second press while a tax number is stored clears it. Only the stored number is
-			// removed here, and the button stays pressed until SetDisabled is called.
+			// A second press while a tax number is stored clears it and releases the button, so
+			// the next press asks for a number again.
 			if (_isPressed)
 			{
+				SetDisabled(os);
 				_nIPManager.CleanNip(order.Id);
 				_log.FinishMethod();
 				return;

@@ -10,9 +10,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
         {
             var list = new List<string>();
 
-            // Prepayment lines are added unless the task both has prepayment ids and a positive
+            // Prepayment lines are added only when the task both has prepayment ids and a positive
             // prepayment sum.
-            if (!IsTherePrepayment(chequeTask) || !IsOrderPrepayments(chequeTask))
+            if (IsTherePrepayment(chequeTask) && IsOrderPrepayments(chequeTask))
                 list.AddRange(PluginPaymentHelps.GetPaymentsStr(chequeTask));
 
             return list;

@@ -41,8 +41,8 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 
         internal static bool IsInvoice(ChequeTask chequeTask, bool sendNipDocumentToKsef)
         {
-            // && binds tighter than ||, so a Send-type document counts as an invoice only when the
-            // flag is true.
+            // && binds tighter than ||, so a Send-type document counts as an invoice only when
+            // sending is switched off.
             return chequeTask.EInvoiceType == EInvoiceType.Print 
                 || IsNipDocumentSendingDisabled(sendNipDocumentToKsef) && chequeTask.EInvoiceType == EInvoiceType.Send;
         }
@@ -76,8 +76,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
         {
             _log.StartMethod();
 
-            // The returned value is the flag as passed in, unchanged.
-            var isNipDocumentSendingDisabled = sendNipDocumentToKsef;
+            var isNipDocumentSendingDisabled = !sendNipDocumentToKsef;
 
             _log.FinishMethod($"isNipDocumentSendingDisabled is {isNipDocumentSendingDisabled}");
             return isNipDocumentSendingDisabled;

@@ -28,6 +28,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Service.Project.Infrastructu
         private CompositeDisposable _buttonDisposables;
         private readonly IPluginContextWrapper _pluginContext;
         private readonly IPluginCashRegisterSettings _pluginCashRegisterSettings;
+        private static bool _ownsUiDispatcher;
         public Subscription(IPluginContextWrapper pluginContext,
             ICashRegisterFactory cashRegisterFactory,
             IButtonToPaymentScreen buttonToPaymentScreen,
@@ -107,6 +108,8 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Service.Project.Infrastructu
 
         private void Unsubscribe()
         {
+            _pluginCashRegisterSettings.SendNipDocumentToKsefChanged -= SubscribeToButton;
+            DisposeButton();
             _subscriptions.Dispose();
             ShutdownUiDispatcher();
         }
@@ -160,11 +163,16 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Service.Project.Infrastructu
                 // This blocks until Startup fires, so Application.Current is set before Start
                 // continues.
                 uiThreadStartedSignal.WaitOne();
+                _ownsUiDispatcher = true;
             }
         }
 
         private static void ShutdownUiDispatcher()
         {
+            // A dispatcher of the host's own Application is left running.
+            if (!_ownsUiDispatcher)
+                return;
+
             Application.Current.Dispatcher.InvokeShutdown();
             // Stop returns only after the dispatcher thread has ended.
             Application.Current.Dispatcher.Thread.Join();
