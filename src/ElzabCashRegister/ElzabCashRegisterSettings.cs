@@ -10,10 +10,9 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 	internal sealed class ElzabCashRegisterSettings
 	{
 		/// <summary>
-		/// The field is static, so each new instance replaces the settings seen by all instances;
-		/// every instance property reads whichever settings were passed last.
+		/// Each instance reads the settings it was constructed with.
 		/// </summary>
-		internal static CashRegisterSettings _deviceSettings = null;
+		internal readonly CashRegisterSettings _deviceSettings = null;
 
 		#region Letterhead
 
@@ -74,8 +73,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 		}
 
 		/// <summary>
-		/// This throws if no instance has yet been constructed, because _deviceSettings starts as
-		/// null.
+		/// This throws if the instance was constructed with null settings.
 		/// </summary>
 		public List<FiscalRegisterTaxItem> FiscalRegisterTaxItems => _deviceSettings.FiscalRegisterTaxItems;
 

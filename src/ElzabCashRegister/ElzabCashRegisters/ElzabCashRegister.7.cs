@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using Brarovo.Front.Api.ElzabCashRegisterPlugin.lib;
 using Brarovo.Front.Api.Data.Device;
@@ -15,9 +16,9 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
     internal sealed partial class ElzabCashRegister
     {
         /// <summary>
-        /// Static and public, so all register instances share these settings.
+        /// Each register instance keeps its own settings.
         /// </summary>
-        public static ElzabCashRegisterSettings _elzabCashRegisterSettings = null;
+        public ElzabCashRegisterSettings _elzabCashRegisterSettings = null;
         private static System.Text.StringBuilder _errorMessage = new System.Text.StringBuilder(255);
 
         /// <summary>
@@ -169,7 +170,8 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
             else
             {
                 PluginContext.Log.Info($"{MethodBase.GetCurrentMethod().Name} :: Connecting by TCP/IP to {_ipAddress}:{_ipPort}");
-                _errorCode = ElzabDR.CommunicationInit(Int32.Parse(_ipAddress), _ipPort, DEFAULT_TIMEOUT);
+                // The address (dotted, or one plain integer) goes as one integer, its first octet highest.
+                _errorCode = ElzabDR.CommunicationInit(IPAddress.NetworkToHostOrder(BitConverter.ToInt32(IPAddress.Parse(_ipAddress).GetAddressBytes(), 0)), _ipPort, DEFAULT_TIMEOUT);
             }
 
             if (_errorCode != SECSESFUL_RESULT)
@@ -181,7 +183,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
             }
 
             PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}) was opened",
-                MethodBase.GetCurrentMethod().Name, 0, 1), DeviceName, _deviceId);
+                MethodBase.GetCurrentMethod().Name, "{0}", "{1}"), DeviceName, _deviceId);
 
             PluginContext.Log.Info(MethodBase.GetCurrentMethod().Name + " :: finished.");
         }

@@ -109,7 +109,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
         /// Estimated time of idle.
         /// </param>
         public void CustomerDisplayIdle(TimeSpan timeToIdle) {
-            PluginContext.Log.InfoFormat(String.Format("{0} :: Device: {1} ({2}).", MethodBase.GetCurrentMethod().Name, 0, 1), DeviceName, _deviceId);
+            PluginContext.Log.InfoFormat(String.Format("{0} :: Device: {1} ({2}).", MethodBase.GetCurrentMethod().Name, "{0}", "{1}"), DeviceName, _deviceId);
             throw new NotImplementedException();
         }
 
@@ -120,7 +120,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
         /// Text for showing on customer display.
         /// </param>
         public void CustomerDisplayText(CustomerDisplayTextTask task) {
-            PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}).", MethodBase.GetCurrentMethod().Name, 0, 1), DeviceName, _deviceId);
+            PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}).", MethodBase.GetCurrentMethod().Name, "{0}", "{1}"), DeviceName, _deviceId);
             throw new NotImplementedException();
         }
 
@@ -183,7 +183,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
         /// Service for showing forms on client screen.
         /// </param>
         public CashRegisterResult DoBillCheque(BillTask billTask, IViewManager viewManager) {
-            PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}).", MethodBase.GetCurrentMethod().Name, 0, 1), DeviceName, _deviceId);
+            PluginContext.Log.InfoFormat(string.Format("{0} :: Device: {1} ({2}).", MethodBase.GetCurrentMethod().Name, "{0}", "{1}"), DeviceName, _deviceId);
             // Nothing is printed for a bill. Only the current register totals and numbers are
             // returned.
             return GetCashRegisterData();
@@ -238,14 +238,13 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
 
         /// <summary>
         /// Opens a receipt, registers a single package item of quantity 1 with the converted sum,
-        /// and then closes the receipt. ReceiptBegin and ReceiptEnd return codes are not checked
-        /// here, so only a failure of the package item line raises an exception.
+        /// and then closes the receipt. A failure of any of the three raises an exception.
         /// </summary>
         private static void PayInOut(decimal sum, bool isPayIn) {
             var drawer = isPayIn ? 0 : 1;
-            ElzabDR.ReceiptBegin();
+            FiscalCommand(() => ElzabDR.ReceiptBegin());
             FiscalCommand(() => ElzabDR.PackageItemWithName(drawer, ($"{(isPayIn ? Resource.CashDeposit : Resource.CashWithdrawal)}") ?? "", 1, sum.ToInt()));
-            ElzabDR.ReceiptEnd(SECSESFUL_RESULT);
+            FiscalCommand(() => ElzabDR.ReceiptEnd(SECSESFUL_RESULT));
         }
 
         /// <summary>
@@ -262,10 +261,9 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
         /// </param>
         public CashRegisterResult DoPayOut(PayOutTask task, IUser cashier, IViewManager viewManager) {
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} {task.Sum} :: started.");
+            CheckStarted();
             PluginContext.Log.InfoFormat("Device: '{0} ({1})'. PayOut.",
             DeviceName, _deviceId);
-            // Unlike DoPayIn, no CheckStarted call guards this path, so it reaches the driver even
-            // when the device is not started.
             PayInOut(sum: task.Sum, isPayIn: false);
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} {task.Sum} :: finished");
             return GetCashRegisterData();
@@ -336,8 +334,6 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
         public ElzabCashRegister(Guid deviceId, CashRegisterSettings cashRegisterSettings, NipManager nipManager) {
             _deviceId = deviceId;
             _cashRegisterSettings = cashRegisterSettings;
-            // The settings wrapper is a static field, so constructing a second register replaces
-            // the settings seen by every instance.
             _elzabCashRegisterSettings = new ElzabCashRegisterSettings(cashRegisterSettings);
             _nipManager = nipManager;
         }
@@ -352,10 +348,10 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
             try {
                 ExecuteCommand(func);
             } catch (DeviceException ex) {
-                // ReceiptCancel runs first, and its return code becomes the code whose message is
-                // loaded into _errorMessage. That is the cancel result, not the code of the failed
-                // command.
-                ElzabDR.pErrMessage(ElzabDR.ReceiptCancel(), _errorMessage);
+                // ReceiptCancel runs first; the message loaded into _errorMessage is that of the
+                // failed command's code.
+                ElzabDR.ReceiptCancel();
+                ElzabDR.pErrMessage(_errorCode, _errorMessage);
                 PluginContext.Log.Error($"{MethodBase.GetCurrentMethod().Name} ::_errorMessage {_errorMessage}", ex);
 
                 throw new PaymentActionFailedException(Resource.ResourceManager.GetString("CommandNotExecutedString"), isResultValid: false);
