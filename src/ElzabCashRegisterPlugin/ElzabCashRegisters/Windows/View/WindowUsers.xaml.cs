@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Brarovo.Front.Api.Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisters.Windows.View
+namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisters.Windows.View
 {
     public partial class WindowUsers
     {
