@@ -64,7 +64,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
         private void ProcessConfirmMessage(IViewManager viewManager)
         {
             PluginLog.StartMethod(_log);
-            var confirmResult = viewManager.ShowOkCancelPopup(Resource.Container, Resource.СonfirmCntainerOperation, null, null);
+            var confirmResult = viewManager.ShowOkCancelPopup(Resource.Container, Resource.ConfirmContainerOperation, null, null);
             PluginLog.DebugInfo(_log, "confirmResult is", confirmResult);
             if (!confirmResult)
             {

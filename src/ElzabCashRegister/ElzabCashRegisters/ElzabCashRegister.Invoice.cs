@@ -30,7 +30,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
             if (!SalesValidator.ValidateCustomer(chequeTask.CustomerDetailsInfo))
             {
                 PluginLog.DebugWarn(_log, "This Customer had emptied");
-                throw new PaymentActionFailedException(Resource.UnknowInformationAboutClient, isResultValid: false);
+                throw new PaymentActionFailedException(Resource.UnknownInformationAboutClient, isResultValid: false);
             }
 
             // In office-number mode the invoice number comes from the task, so it has to be

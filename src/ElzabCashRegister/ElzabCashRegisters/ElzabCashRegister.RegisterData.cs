@@ -60,10 +60,10 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
 
         private static decimal GetTotalIncomeSum()
         {
-            var toral = new System.Text.StringBuilder(225);
-            FiscalCommand(() => ElzabDR.pReadTotal(toral));//全売上
+            var total = new System.Text.StringBuilder(225);
+            FiscalCommand(() => ElzabDR.pReadTotal(total));//Total sales
 
-            return SalesHelper.StringToDecimal(toral.ToString());
+            return SalesHelper.StringToDecimal(total.ToString());
         }
 
         public CashRegisterResult GetCashRegisterData(ChequeTask chequeTask)
@@ -72,10 +72,10 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
             // In office mode the number is the e-invoice number; otherwise it is the order number.
             // A value of "0" keeps the device's number, and a null e-invoice number replaces it
             // with null.
-            string docDocDocNumber = _elzabCashRegisterSettings.IsInvoiceOfficeSetting.Value ? chequeTask.EInvoiceNumber : (chequeTask.OrderNumber).ToString();
-            if (docDocDocNumber != ZERO.ToString())
+            string docNumber = _elzabCashRegisterSettings.IsInvoiceOfficeSetting.Value ? chequeTask.EInvoiceNumber : chequeTask.OrderNumber.ToString();
+            if (docNumber != ZERO.ToString())
             {
-                result.DocumentNumber = docDocDocNumber;
+                result.DocumentNumber = docNumber;
             }
 
             return result;

@@ -586,7 +586,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             _log.StartMethod();
             var confirmResult = viewManager.ShowOkCancelPopup(
               Resource.Container,
-              Resource.СonfirmCntainerOperation,
+              Resource.ConfirmContainerOperation,
               null,
               null);
 
@@ -769,7 +769,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             if (!chequeTask.CustomerDetailsInfo.ValidateCustomer())
             {
                 _log.DebugWarn("This Customer had emptied");
-                throw new PaymentActionFailedException(Resource.UnknowInformationAboutClient, false);
+                throw new PaymentActionFailedException(Resource.UnknownInformationAboutClient, false);
             }
 
             // In office numbering mode, a missing invoice number stops the operation before
@@ -983,15 +983,15 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
 
         private static decimal GetTotalIncomeSum()
         {
-            var toral = new StringBuilder(225);
+            var total = new StringBuilder(225);
 
             FiscalCommand(() =>
             {
-                return ElzabDR.pReadTotal(toral);
+                return ElzabDR.pReadTotal(total);
             });
 
             // This is the running total the retry check compares between attempts.
-            return SalesHelper.StringToDecimal(Convert.ToString(toral));
+            return SalesHelper.StringToDecimal(Convert.ToString(total));
         }
 
 

@@ -21,7 +21,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 		private const bool _defaultIsChecked = false;
 		private const bool _defaultIsEnabled = true;
 
-		private readonly INipManager _nIPManager;
+		private readonly INipManager _nipManager;
 		private readonly ILog _log = PluginContext.Log;
 		/// <summary>
 		/// Local mirror of the button's pressed state; the callback reads it instead of asking the
@@ -42,11 +42,11 @@ M172 88 L184 88 Q190 88 190 85 Q190 82 184 82 L172 82 Z";
 		/// The constructor only stores the manager; the button appears only once RegisterNipButton
 		/// is called.
 		/// </summary>
-		public ButtonToPaymentScreen(INipManager nIPManager)
+		public ButtonToPaymentScreen(INipManager nipManager)
 		{
 			_log.StartMethod();
 
-			_nIPManager = nIPManager;
+			_nipManager = nipManager;
 
 			_log.FinishMethod("SubscribeToDisableButton");
 		}
@@ -136,7 +136,7 @@ M172 88 L184 88 Q190 88 190 85 Q190 82 184 82 L172 82 Z";
 			if (_isPressed)
 			{
 				SetDisabled(os);
-				_nIPManager.CleanNip(order.Id);
+				_nipManager.CleanNip(order.Id);
 				_log.FinishMethod();
 				return;
 			}
@@ -156,7 +156,7 @@ M172 88 L184 88 Q190 88 190 85 Q190 82 184 82 L172 82 Z";
 
 			//Сохраняет введенный результат, если условия валидности соблюдены
 			//Saves the entered result if the conditions are met
-			if (!_nIPManager.IsNipValid(result.Result, out var error))
+			if (!_nipManager.IsNipValid(result.Result, out var error))
 			{
 				// An invalid entry leaves both the button and any previously stored number
 				// unchanged.
@@ -168,7 +168,7 @@ M172 88 L184 88 Q190 88 190 85 Q190 82 184 82 L172 82 Z";
 			// The button is pressed only after validation, so a pressed button always means a
 			// valid number was given for this order.
 			SetEnabled(os);
-			_nIPManager.SetNip(order.Id, result.Result);
+			_nipManager.SetNip(order.Id, result.Result);
 			
 			_log.FinishMethod();
 		}

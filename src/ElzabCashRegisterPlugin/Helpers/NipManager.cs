@@ -15,9 +15,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 		private readonly IMemoryCache _memoryCache;
 		private readonly ILog _log;
 		/// <summary>
-		/// Despite the name this is the minimum length: ten or more characters pass.
+		/// Shortest accepted tax number: ten or more characters pass.
 		/// </summary>
-		private readonly int _maxLengthNip;
+		private readonly int _minLengthNip;
 
 		public NipManager(IMemoryCache memoryCache)
 		{
@@ -27,7 +27,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 			
 			// With this value, "123456789" fails on length and "1234567890" passes; longer strings
 			// pass too.
-			_maxLengthNip = 10;
+			_minLengthNip = 10;
 		}
 
 		/// <summary>
@@ -45,10 +45,10 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 			error = string.Empty;
 			// The length check runs first, so a short string with letters reports the length
 			// error, not the digit error.
-			if (nip.Length < _maxLengthNip)
+			if (nip.Length < _minLengthNip)
 			{
-				error = string.Format(Resource.InvalidNIPLength,  _maxLengthNip);
-				_log.FinishMethod($"false: The length should be at least {_maxLengthNip} characters");
+				error = string.Format(Resource.InvalidNIPLength,  _minLengthNip);
+				_log.FinishMethod($"false: The length should be at least {_minLengthNip} characters");
 				return false;
 			}
 

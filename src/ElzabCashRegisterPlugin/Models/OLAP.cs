@@ -8,9 +8,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Models
         /// Lets deserialization use the private constructor.
         /// </summary>
         [JsonConstructor]
-        private OLAP(string nIP, string typeDocument)
+        private OLAP(string nip, string typeDocument)
         {
-            this.NIP = nIP;
+            this.NIP = nip;
             this.TypeDocument = typeDocument;
         }
 
@@ -24,9 +24,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Models
         [JsonProperty("TypeDocument")]
         internal string TypeDocument { get; private set; }
 
-        internal static OLAP Create(string nIP, string typeDocument)
+        internal static OLAP Create(string nip, string typeDocument)
         {
-            return new OLAP(nIP, typeDocument);
+            return new OLAP(nip, typeDocument);
         }
 
         // Переопределение метода ToString для класса OLAP

@@ -492,9 +492,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Resourses {
         ///   Ищет локализованную строку, похожую на Информация о клиенте неизвестна. 
         ///Не удалось отправить документ НИП на кассу..
         /// </summary>
-        internal static string UnknowInformationAboutClient {
+        internal static string UnknownInformationAboutClient {
             get {
-                return ResourceManager.GetString("UnknowInformationAboutClient", resourceCulture);
+                return ResourceManager.GetString("UnknownInformationAboutClient", resourceCulture);
             }
         }
         
@@ -519,9 +519,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Resourses {
         /// <summary>
         ///   Ищет локализованную строку, похожую на Подтверждение операции для &apos;Тара&apos;.
         /// </summary>
-        internal static string СonfirmCntainerOperation {
+        internal static string ConfirmContainerOperation {
             get {
-                return ResourceManager.GetString("СonfirmCntainerOperation", resourceCulture);
+                return ResourceManager.GetString("ConfirmContainerOperation", resourceCulture);
             }
         }
     }

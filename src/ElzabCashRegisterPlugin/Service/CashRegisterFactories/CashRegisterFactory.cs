@@ -9,14 +9,14 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Service.CashRegisterFactorie
 {
     internal sealed class CashRegisterFactory : ICashRegisterFactory
     {
-        private readonly IPluginCashRegisterSettings _talrodexCashRegisterSettings;
+        private readonly IPluginCashRegisterSettings _pluginCashRegisterSettings;
         private readonly IServiceProvider _serviceProvider;
         public CashRegisterFactory(IServiceProvider serviceProvider, IPluginCashRegisterSettings cashRegisterSettings)
         {
             // Defaults are read once here. Create later writes the latest device id into this same
             // object.
             DefaultDeviceSettings = cashRegisterSettings.GetDefaultDeviceSettings();
-            _talrodexCashRegisterSettings = cashRegisterSettings;
+            _pluginCashRegisterSettings = cashRegisterSettings;
             _serviceProvider = serviceProvider;
         }
 
@@ -35,8 +35,8 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Service.CashRegisterFactorie
         {
             // The shared singleton settings are overwritten on every Create, so with several
             // devices they hold the values of the last device created.
-            _talrodexCashRegisterSettings.UpdateDeviceId(deviceId);
-            _talrodexCashRegisterSettings.Update(settings);
+            _pluginCashRegisterSettings.UpdateDeviceId(deviceId);
+            _pluginCashRegisterSettings.Update(settings);
             DefaultDeviceSettings.DeviceId = deviceId;
             
             return ElzabCashRegister.Create(deviceId, _serviceProvider);
