@@ -134,13 +134,13 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 		{
 			var list = new List<FiscalRegisterTaxItem>()
 			{ 
-				new FiscalRegisterTaxItem("1", true, false, GetTaxesPrecent(VATPerc.A), $"A - {GetTaxesPrecent(VATPerc.A)}%"),
-				new FiscalRegisterTaxItem("2", true, false, GetTaxesPrecent(VATPerc.B), $"B - {GetTaxesPrecent(VATPerc.B)}%"),
-				new FiscalRegisterTaxItem("3", true, false, GetTaxesPrecent(VATPerc.C), $"C - {GetTaxesPrecent(VATPerc.C)}%"),
-				new FiscalRegisterTaxItem("4", true, false, GetTaxesPrecent(VATPerc.D), $"D - {GetTaxesPrecent(VATPerc.D)}%"),
-				new FiscalRegisterTaxItem("5", true, false, GetTaxesPrecent(VATPerc.D), "E - extempted"),
-				new FiscalRegisterTaxItem("6", true, false, GetTaxesPrecent(VATPerc.D), $"F - {GetTaxesPrecent(VATPerc.D)}%"),
-				new FiscalRegisterTaxItem("7", true, false, GetTaxesPrecent(VATPerc.D), $"G - {GetTaxesPrecent(VATPerc.D)}%")
+				new FiscalRegisterTaxItem("1", true, false, GetTaxesPercent(VATPerc.A), $"A - {GetTaxesPercent(VATPerc.A)}%"),
+				new FiscalRegisterTaxItem("2", true, false, GetTaxesPercent(VATPerc.B), $"B - {GetTaxesPercent(VATPerc.B)}%"),
+				new FiscalRegisterTaxItem("3", true, false, GetTaxesPercent(VATPerc.C), $"C - {GetTaxesPercent(VATPerc.C)}%"),
+				new FiscalRegisterTaxItem("4", true, false, GetTaxesPercent(VATPerc.D), $"D - {GetTaxesPercent(VATPerc.D)}%"),
+				new FiscalRegisterTaxItem("5", true, false, GetTaxesPercent(VATPerc.D), "E - extempted"),
+				new FiscalRegisterTaxItem("6", true, false, GetTaxesPercent(VATPerc.D), $"F - {GetTaxesPercent(VATPerc.D)}%"),
+				new FiscalRegisterTaxItem("7", true, false, GetTaxesPercent(VATPerc.D), $"G - {GetTaxesPercent(VATPerc.D)}%")
 			};
 
 			return list;
@@ -149,12 +149,12 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 		/// <summary>
 		/// Возвращает процент
 		/// </summary>
-		private decimal GetTaxesPrecent(VATPerc vATPerc)
+		private decimal GetTaxesPercent(VATPerc vatPerc)
 		{
 			try
 			{
 				// The cast and division cannot throw, so the catch never supplies the zero.
-				int verdict = (int)vATPerc;
+				int verdict = (int)vatPerc;
 
 				var precent = (decimal)verdict / 100;
 

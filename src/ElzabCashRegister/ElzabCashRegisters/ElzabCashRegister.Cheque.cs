@@ -213,10 +213,10 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
 
             chequeTask.CardPayments.ForEach(x =>
             {
-                PluginLog.DebugInfo(_log, $"ElzabDR.FillPaymentSTX({PAYMENT_METHOOD}, {ElzabCashRegisterTypes.PaymentMode.Carta}, {x.Sum.ToInt()},{NO_DISCOUNT_PRINT}, 2)");
+                PluginLog.DebugInfo(_log, $"ElzabDR.FillPaymentSTX({PAYMENT_METHOD}, {ElzabCashRegisterTypes.PaymentMode.Carta}, {x.Sum.ToInt()},{NO_DISCOUNT_PRINT}, 2)");
                 // Every card payment is registered under the one name "Carta", whatever card type
                 // was used.
-                FiscalCommand(() => ElzabDR.FillPaymentSTX(PAYMENT_METHOOD, ("Carta") ?? "", x.Sum.ToInt(), NO_DISCOUNT_PRINT, 2)); // "Carta" PAYMENT CARD pay Type
+                FiscalCommand(() => ElzabDR.FillPaymentSTX(PAYMENT_METHOD, ("Carta") ?? "", x.Sum.ToInt(), NO_DISCOUNT_PRINT, 2)); // "Carta" PAYMENT CARD pay Type
                 ElzabDR.pFillLines(line: SMD_CART, text: $"{x.Sum}", reserved: out int _);
             });
 
@@ -234,7 +234,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
                 return;
             }
 
-            int IncreaseOrDiscountPercentage = DISCOUNT_PRECENTAGE;
+            int IncreaseOrDiscountPercentage = DISCOUNT_PERCENTAGE;
             Enums.AdjustmentType subTotalType = Enums.AdjustmentType.Discount;
 
             // A discount is checked before a surcharge, so a cheque with both gets only the
@@ -271,7 +271,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
         {
             PluginLog.StartMethod(_log);
 
-            FiscalCommand(() => ElzabDR.ReceiptEnd(SECSESFUL_RESULT));
+            FiscalCommand(() => ElzabDR.ReceiptEnd(SUCCESSFUL_RESULT));
 
             PluginLog.FinishMethod(_log);
         }

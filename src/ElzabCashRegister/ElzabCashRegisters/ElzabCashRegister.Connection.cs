@@ -97,7 +97,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
                 OpenDevice();
                 // OpenDevice already throws when the code is nonzero, so this branch guards a
                 // stale _errorCode that may be left from an earlier command.
-                if (_errorCode != SECSESFUL_RESULT)
+                if (_errorCode != SUCCESSFUL_RESULT)
                 {
 
                     ElzabDR.pErrMessage(_errorCode, _errorMessage);
@@ -174,7 +174,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
                 _errorCode = ElzabDR.CommunicationInit(IPAddress.NetworkToHostOrder(BitConverter.ToInt32(IPAddress.Parse(_ipAddress).GetAddressBytes(), 0)), _ipPort, DEFAULT_TIMEOUT);
             }
 
-            if (_errorCode != SECSESFUL_RESULT)
+            if (_errorCode != SUCCESSFUL_RESULT)
             {
                 ElzabDR.pErrMessage(_errorCode, _errorMessage);
                 PluginContext.Log.Error($"{MethodBase.GetCurrentMethod().Name} ::Connection failed.: Error code - {_errorMessage}");

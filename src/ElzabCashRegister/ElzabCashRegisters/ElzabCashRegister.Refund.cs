@@ -57,15 +57,15 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
             {
                 // These printout lines are sent straight to the driver, so their return codes are
                 // never checked. A failing line does not cancel the slip.
-                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.RefundCheque ?? "", TextLeft, NO_NECESSARY, NO_DISCOUNT_PRINT, SECSESFUL_RESULT, DISCOUNT_PRECENTAGE);
+                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.RefundCheque ?? "", TextLeft, NO_NECESSARY, NO_DISCOUNT_PRINT, SUCCESSFUL_RESULT, DISCOUNT_PERCENTAGE);
                 foreach (var sale in chequeTask.Sales)
                 {
-                    ElzabDR.addNonFiscalPrintoutLineSTX(sale.Name, $"{sale.Amount}  * {sale.Price} = {sale.Price * sale.Amount}", NO_DISCOUNT_PRINT, DISCOUNT_PRINT, SECSESFUL_RESULT, NO_DISCOUNT_PRINT);
+                    ElzabDR.addNonFiscalPrintoutLineSTX(sale.Name, $"{sale.Amount}  * {sale.Price} = {sale.Price * sale.Amount}", NO_DISCOUNT_PRINT, DISCOUNT_PRINT, SUCCESSFUL_RESULT, NO_DISCOUNT_PRINT);
                 }
-                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.SUMAPLU ?? "", $"{chequeTask.ResultSum}", SECSESFUL_RESULT, NO_DISCOUNT_PRINT, SECSESFUL_RESULT, SECSESFUL_RESULT);
+                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.SUMAPLU ?? "", $"{chequeTask.ResultSum}", SUCCESSFUL_RESULT, NO_DISCOUNT_PRINT, SUCCESSFUL_RESULT, SUCCESSFUL_RESULT);
                 // The refunded amount is printed with a leading minus. For a ResultSum of 12.50,
                 // this line shows "-12.50".
-                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.Funds ?? "", $"-{chequeTask.ResultSum}", SECSESFUL_RESULT, NO_DISCOUNT_PRINT, SECSESFUL_RESULT, SECSESFUL_RESULT);
+                ElzabDR.addNonFiscalPrintoutLineSTX(Resource.Funds ?? "", $"-{chequeTask.ResultSum}", SUCCESSFUL_RESULT, NO_DISCOUNT_PRINT, SUCCESSFUL_RESULT, SUCCESSFUL_RESULT);
             } catch (DeviceException ex)
             {
                 PluginLog.DebugError(_log, "PrintNonFiscalText :: Error : " + ex.Message);

@@ -263,7 +263,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
             FiscalCommand(() => ElzabDR.NonFiscalPrintoutBegin(USE_STX_PROTOCOL));
             foreach (XElement line in task.Document.Markup.Elements())
             {
-                ElzabDR.addNonFiscalPrintoutLineSTX(line.Value, TextLeft, NO_NECESSARY, DISCOUNT_PRINT, SECSESFUL_RESULT, DISCOUNT_PRECENTAGE);
+                ElzabDR.addNonFiscalPrintoutLineSTX(line.Value, TextLeft, NO_NECESSARY, DISCOUNT_PRINT, SUCCESSFUL_RESULT, DISCOUNT_PERCENTAGE);
             }
 
             FiscalCommand(() => ElzabDR.NonFiscalPrintoutEnd());

@@ -81,16 +81,16 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
         private const int NO_DISCOUNT_PRINT = 0;
         private const int DISCOUNT_PRINT = 1;
         private const int QUANTITY_DIGITS = 3;
-        private const int SECSESFUL_RESULT = 0;
+        private const int SUCCESSFUL_RESULT = 0;
         private const int SELL = 1;
-        private const int PAYMENT_METHOOD = 2;
+        private const int PAYMENT_METHOD = 2;
         private const int WITHOUT_SURRENDER = 0;
         private const int ZERO = 0;
         private const int MAX_UNIT_NAME = 45;
         private const int DEFAULT_TIMEOUT = 5;
         private const int Drawer_Number = 1;
         private const int Discount = 1;
-        private const int DISCOUNT_PRECENTAGE = 0;
+        private const int DISCOUNT_PERCENTAGE = 0;
         private const int SMD_CART = 15;
         private const int NO_NECESSARY = 0;
         private const int SMD_CASH = 10;
@@ -244,7 +244,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
             var drawer = isPayIn ? 0 : 1;
             FiscalCommand(() => ElzabDR.ReceiptBegin());
             FiscalCommand(() => ElzabDR.PackageItemWithName(drawer, ($"{(isPayIn ? Resource.CashDeposit : Resource.CashWithdrawal)}") ?? "", 1, sum.ToInt()));
-            FiscalCommand(() => ElzabDR.ReceiptEnd(SECSESFUL_RESULT));
+            FiscalCommand(() => ElzabDR.ReceiptEnd(SUCCESSFUL_RESULT));
         }
 
         /// <summary>
@@ -386,7 +386,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
             var commandName = PluginHelpers.GetMethodName(action.GetMethodInfo().Name);
             PluginHelpers.Debug(PluginContext.Log, MethodBase.GetCurrentMethod().Name + "." + commandName + " :: started");
             _errorCode = action();
-            if (_errorCode != SECSESFUL_RESULT) {
+            if (_errorCode != SUCCESSFUL_RESULT) {
 
                 try {
                     ElzabDR.pErrMessage(_errorCode, _errorMessage);

@@ -59,16 +59,16 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
         private const int NO_DISCOUNT_PRINT = 0;
         private const int DISCOUNT_PRINT = 1;
         private const int QUANTITY_DIGITS = 3;
-        private const int SECSESFUL_RESULT = 0;
+        private const int SUCCESSFUL_RESULT = 0;
         private const int SELL = 1;
-        private const int PAYMENT_METHOOD = 2;
+        private const int PAYMENT_METHOD = 2;
         private const int WITHOUT_SURRENDER = 0;
         private const int ZERO = 0;
         private const int MAX_UNIT_NAME = 45;
         private const int DEFAULT_TIMEOUT = 5;
         private const int Drawer_Number = 1;
         private const int Discount = 1;
-        private const int DISCOUNT_PRECENTAGE = 0;
+        private const int DISCOUNT_PERCENTAGE = 0;
 
         private const int SMD_CART = 15;
         private const int NO_NECESSARY = 0;
@@ -475,8 +475,8 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
 
             chequeTask.CardPayments.ForEach(x =>
             {
-                _log.DebugInfo($"ElzabDR.FillPaymentSTX({PAYMENT_METHOOD}, {PaymentMode.Carta}, {x.Sum.ToInt()},{WITHOUT_SURRENDER}, {PAYMENT_METHOOD})");
-                FiscalCommand(() => ElzabDR.FillPaymentSTX(PAYMENT_METHOOD, "Carta", x.Sum.ToInt(), WITHOUT_SURRENDER, PAYMENT_METHOOD));
+                _log.DebugInfo($"ElzabDR.FillPaymentSTX({PAYMENT_METHOD}, {PaymentMode.Carta}, {x.Sum.ToInt()},{WITHOUT_SURRENDER}, {PAYMENT_METHOD})");
+                FiscalCommand(() => ElzabDR.FillPaymentSTX(PAYMENT_METHOD, "Carta", x.Sum.ToInt(), WITHOUT_SURRENDER, PAYMENT_METHOD));
                 FiscalCommand(() => ElzabDR.pFillLines(SMD_CART, string.Format("{0}", x.Sum), out _));
             });
 

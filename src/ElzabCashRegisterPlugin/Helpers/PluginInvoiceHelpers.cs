@@ -23,7 +23,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 
         const string CASH_STRING = "gotówka";
 
-        const string CARD_STRIN = "Bank Card";
+        const string CARD_STRING = "Bank Card";
 
         const int PRINT_SIGNATURE = 1;
 
@@ -149,7 +149,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
             }
             else
             {
-                paymentForm = CARD_STRIN;
+                paymentForm = CARD_STRING;
             }
 
             return paymentForm;

@@ -408,28 +408,28 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Service.CashRegisterFactorie
             // its fixed label instead of a percentage.
             return new List<FiscalRegisterTaxItem>(7)
             {
-                new FiscalRegisterTaxItem("1", true, false, GetTaxesPrecent(VATPerc.A), $"A - {GetTaxesPrecent(VATPerc.A)}%"),
-                new FiscalRegisterTaxItem("2", true, false, GetTaxesPrecent(VATPerc.B), $"B - {GetTaxesPrecent(VATPerc.B)}%"),
-                new FiscalRegisterTaxItem("3", true, false, GetTaxesPrecent(VATPerc.C), $"C - {GetTaxesPrecent(VATPerc.C)}%"),
-                new FiscalRegisterTaxItem("4", true, false, GetTaxesPrecent(VATPerc.D), $"D - {GetTaxesPrecent(VATPerc.D)}%"),
-                new FiscalRegisterTaxItem("5", true, false, GetTaxesPrecent(VATPerc.D), $"E - extempted"),
-                new FiscalRegisterTaxItem("6", true, false, GetTaxesPrecent(VATPerc.D), $"F - {GetTaxesPrecent(VATPerc.D)}%"),
-                new FiscalRegisterTaxItem("7", true, false, GetTaxesPrecent(VATPerc.D), $"G - {GetTaxesPrecent(VATPerc.D)}%"),
+                new FiscalRegisterTaxItem("1", true, false, GetTaxesPercent(VATPerc.A), $"A - {GetTaxesPercent(VATPerc.A)}%"),
+                new FiscalRegisterTaxItem("2", true, false, GetTaxesPercent(VATPerc.B), $"B - {GetTaxesPercent(VATPerc.B)}%"),
+                new FiscalRegisterTaxItem("3", true, false, GetTaxesPercent(VATPerc.C), $"C - {GetTaxesPercent(VATPerc.C)}%"),
+                new FiscalRegisterTaxItem("4", true, false, GetTaxesPercent(VATPerc.D), $"D - {GetTaxesPercent(VATPerc.D)}%"),
+                new FiscalRegisterTaxItem("5", true, false, GetTaxesPercent(VATPerc.D), $"E - extempted"),
+                new FiscalRegisterTaxItem("6", true, false, GetTaxesPercent(VATPerc.D), $"F - {GetTaxesPercent(VATPerc.D)}%"),
+                new FiscalRegisterTaxItem("7", true, false, GetTaxesPercent(VATPerc.D), $"G - {GetTaxesPercent(VATPerc.D)}%"),
             };
         }
         /// <summary>
         /// Получить процент
         /// </summary>
-        /// <param name="vATPerc">Процент</param>
+        /// <param name="vatPerc">Процент</param>
         /// <returns></returns>
-        private decimal GetTaxesPrecent(VATPerc vATPerc)
+        private decimal GetTaxesPercent(VATPerc vatPerc)
         {
             try
             {
                 // Casting to decimal before dividing keeps the fraction. For example, an
                 // underlying value of 2300 gives 23, and 850 gives 8.5. Any exception yields a
                 // rate of 0.
-                return (decimal)(int)vATPerc / 100;
+                return (decimal)(int)vatPerc / 100;
             }
             catch
             {
