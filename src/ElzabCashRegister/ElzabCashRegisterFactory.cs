@@ -154,11 +154,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 			try
 			{
 				// The cast and division cannot throw, so the catch never supplies the zero.
-				int verdict = (int)vatPerc;
-
-				var precent = (decimal)verdict / 100;
-
-				return precent;
+				return (decimal)(int)vatPerc / 100;
 			}
 			catch
 			{

@@ -205,7 +205,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
             chequeTask.CashPayments.ForEach(x =>
             {
                 PluginLog.DebugInfo(_log, $"ElzabDR.pFillPayment({SELL}, gotówka, {x.Sum.ToInt()},{WITHOUT_SURRENDER})");
-                FiscalCommand(() => ElzabDR.pFillPayment(num: Drawer_Number, name: ("gotówka") ?? "", price: x.Sum.ToInt(), reserved: WITHOUT_SURRENDER)); // "gotówka" payment cash
+                FiscalCommand(() => ElzabDR.pFillPayment(num: Drawer_Number, name: "gotówka", price: x.Sum.ToInt(), reserved: WITHOUT_SURRENDER)); // "gotówka" payment cash
                 // The pFillLines return code is ignored, so a failed amount line does not cancel
                 // the receipt.
                 ElzabDR.pFillLines(line: SMD_CASH, text: $"{x.Sum}", reserved: out int _);
@@ -213,10 +213,10 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters
 
             chequeTask.CardPayments.ForEach(x =>
             {
-                PluginLog.DebugInfo(_log, $"ElzabDR.FillPaymentSTX({PAYMENT_METHOD}, {ElzabCashRegisterTypes.PaymentMode.Carta}, {x.Sum.ToInt()},{NO_DISCOUNT_PRINT}, 2)");
+                PluginLog.DebugInfo(_log, $"ElzabDR.FillPaymentSTX({PAYMENT_METHOD}, {ElzabCashRegisterTypes.PaymentMode.Carta}, {x.Sum.ToInt()},{NO_DISCOUNT_PRINT}, {PAYMENT_METHOD})");
                 // Every card payment is registered under the one name "Carta", whatever card type
                 // was used.
-                FiscalCommand(() => ElzabDR.FillPaymentSTX(PAYMENT_METHOD, ("Carta") ?? "", x.Sum.ToInt(), NO_DISCOUNT_PRINT, 2)); // "Carta" PAYMENT CARD pay Type
+                FiscalCommand(() => ElzabDR.FillPaymentSTX(PAYMENT_METHOD, "Carta", x.Sum.ToInt(), NO_DISCOUNT_PRINT, PAYMENT_METHOD)); // "Carta" PAYMENT CARD pay Type
                 ElzabDR.pFillLines(line: SMD_CART, text: $"{x.Sum}", reserved: out int _);
             });
 

@@ -226,8 +226,8 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
         public CashRegisterResult DoPayIn(PayInTask task, IUser cashier, IViewManager viewManager) {
             PluginHelpers.Debug(PluginContext.Log, $"{MethodBase.GetCurrentMethod().Name} {task.Sum} :: started.");
             CheckStarted();
-            // A pay-in is printed as a one-line package receipt on drawer 0, and a pay-out on
-            // drawer 1. PayInOut picks the drawer from isPayIn.
+            // A pay-in is printed as a one-line package receipt that takes money in (0), and a
+            // pay-out as one that pays it out (1). PayInOut picks the direction from isPayIn.
             PayInOut(sum: task.Sum, isPayIn: true);
             PluginContext.Log.InfoFormat("Device: '{0} ({1})'. PayIn.",
             DeviceName, _deviceId);
@@ -241,9 +241,9 @@ namespace Brarovo.Front.Api.ElzabCashRegister.ElzabCashRegisters {
         /// and then closes the receipt. A failure of any of the three raises an exception.
         /// </summary>
         private static void PayInOut(decimal sum, bool isPayIn) {
-            var drawer = isPayIn ? 0 : 1;
+            var inOut = isPayIn ? IN_CASH : OUT_CASH;
             FiscalCommand(() => ElzabDR.ReceiptBegin());
-            FiscalCommand(() => ElzabDR.PackageItemWithName(drawer, ($"{(isPayIn ? Resource.CashDeposit : Resource.CashWithdrawal)}") ?? "", 1, sum.ToInt()));
+            FiscalCommand(() => ElzabDR.PackageItemWithName(inOut, (isPayIn ? Resource.CashDeposit : Resource.CashWithdrawal) ?? "", _defaultAmount, sum.ToInt()));
             FiscalCommand(() => ElzabDR.ReceiptEnd(SUCCESSFUL_RESULT));
         }
 

@@ -67,7 +67,6 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
         private const int MAX_UNIT_NAME = 45;
         private const int DEFAULT_TIMEOUT = 5;
         private const int Drawer_Number = 1;
-        private const int Discount = 1;
         private const int DISCOUNT_PERCENTAGE = 0;
 
         private const int SMD_CART = 15;
@@ -162,7 +161,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             // item of quantity 1.
             int inOut = !isPayIn ? OUT_CASH : IN_CASH;
             FiscalCommand(() => ElzabDR.ReceiptBegin());
-            FiscalCommand(() => ElzabDR.PackageItemWithName(inOut, !isPayIn ? Resource.CashWithdrawal ?? "" : Resource.CashDeposit ?? "", Discount, sum.ToInt()));
+            FiscalCommand(() => ElzabDR.PackageItemWithName(inOut, !isPayIn ? Resource.CashWithdrawal ?? "" : Resource.CashDeposit ?? "", _defaultAmount, sum.ToInt()));
             FiscalCommand(() => ElzabDR.ReceiptEnd(ZERO));
         }
 
@@ -542,7 +541,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             {
                 // Text type 2 is used for every free text line, such as the cashier and prepayment
                 // lines.
-                FiscalCommand(() => ElzabDR.pFillLines(2, text, out var RetText));
+                FiscalCommand(() => ElzabDR.pFillLines(2, text, out _));
             });
         }
 
@@ -621,9 +620,9 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
         {
             _log.StartMethod();
 
-            // A missing amount prints as 1 (the Discount constant's value). Fractional amounts are
+            // A missing amount prints as 1 (_defaultAmount). Fractional amounts are
             // rounded by Convert.ToInt32.
-            int amount = sale.Amount.HasValue ? Convert.ToInt32(sale.Amount.Value) : Discount;
+            int amount = sale.Amount.HasValue ? Convert.ToInt32(sale.Amount.Value) : _defaultAmount;
 
             _log.DebugInfo($"ElzabDR.PackageItemWithName({(int)container}, {sale.Name}, {amount}, {Math.Abs(sale.Price.ToInt())}");
             // The price is sent as an absolute value because return lines carry negative prices,
@@ -1179,7 +1178,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.ElzabCashRegisterPlugin
             {
                 // Each markup element becomes one non-fiscal line. Formatting inside the markup is
                 // not carried over.
-                FiscalCommand(() => ElzabDR.addNonFiscalPrintoutLineSTX(line.Value, "", ZERO, _defaultAmount, ZERO, 0));
+                FiscalCommand(() => ElzabDR.addNonFiscalPrintoutLineSTX(line.Value, "", ZERO, _defaultAmount, ZERO, ZERO));
             }
             FiscalCommand(() =>
             {
