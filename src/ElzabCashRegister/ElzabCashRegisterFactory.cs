@@ -16,7 +16,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 {
 	internal sealed class ElzabCashRegisterFactory : ICashRegisterFactory
 	{
-		#region Indentifiers
+		#region Identifiers
 
 		private const string _cashRegisterName = "Elzab Cash Register Driver";
 
@@ -27,7 +27,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 
 		private readonly NipManager _nipManager;
 
-		#region Constructores
+		#region Constructors
 
 		public ElzabCashRegisterFactory(NipManager nipManager)
 		{

@@ -175,7 +175,7 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 
 		private static List<DeviceCustomEnumSettingValue> GetListDeviceCustomEnumSettingValue()
 		{
-			var listDeviceCustomEnumeSettingValues = new List<DeviceCustomEnumSettingValue>();
+			var listDeviceCustomEnumSettingValues = new List<DeviceCustomEnumSettingValue>();
 
 			foreach (var paymentType in PluginContext.Operations.GetPaymentTypes())
 			{
@@ -186,10 +186,10 @@ namespace Brarovo.Front.Api.ElzabCashRegister
 					Label = paymentType?.Name
 				};
 
-				listDeviceCustomEnumeSettingValues.Add(deviceCustomEnumSettingValue);
+				listDeviceCustomEnumSettingValues.Add(deviceCustomEnumSettingValue);
 			}
 
-			return listDeviceCustomEnumeSettingValues;
+			return listDeviceCustomEnumSettingValues;
 		}
 
 		#endregion
