@@ -33,26 +33,15 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
                 throw new PaymentActionFailedException(Resource.CommandUnSuccessfulString ?? "", false);
             }
 
-            string yearStart, monthStart, dayStart, yearEnd, monthEnd, dayEnd;
-
-            // -- DateStart
-            yearStart = (dataForReport.Item2.Year % 100).ToString();
-            monthStart = dataForReport.Item2.Month.ToString();
-            dayStart = dataForReport.Item2.Day.ToString();
-            // -- DateEnd
-            yearEnd = (dataForReport.Item3.Year % 100).ToString();
-            monthEnd = dataForReport.Item3.Month.ToString();
-            dayEnd = dataForReport.Item3.Day.ToString();
-
             // Item1 is the report type chosen in the dialog; Item2 and Item3 are the start and end
-            // dates.
+            // dates, the years given by their last two digits.
             ElzabCashRegisterPlugin.ElzabCashRegister.FiscalCommand(() => ElzabDR.PeriodReport(dataForReport.Item1 /* reportType */,
-               int.Parse(yearStart),
-               int.Parse(monthStart),
-               int.Parse(dayStart),
-               int.Parse(yearEnd),
-               int.Parse(monthEnd),
-               int.Parse(dayEnd)));
+               dataForReport.Item2.Year % 100,
+               dataForReport.Item2.Month,
+               dataForReport.Item2.Day,
+               dataForReport.Item3.Year % 100,
+               dataForReport.Item3.Month,
+               dataForReport.Item3.Day));
         }
     }
 }
