@@ -27,7 +27,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
 
         const int PRINT_SIGNATURE = 1;
 
-        const string Invoice = "Invoice";
+        const string INVOICE_STRING = "Invoice";
 
         const int RecipientCount = 4;
         const int RecipientMaxLength = 19;
@@ -35,7 +35,7 @@ namespace Brarovo.Front.Api.ElzabCashRegisterPlugin.Helpers
         internal static Invoice GetInvoiceHeader(ChequeTask chequeTask, bool isInvoiceOfficeSetting, bool printCashierName, decimal invoiceCopiesCounts)
         {
             string documentNumber = GetInvoiceNumber(chequeTask, isInvoiceOfficeSetting);
-            string documentType = Invoice;
+            string documentType = INVOICE_STRING;
             int copies = GetCopies(invoiceCopiesCounts);
             string paymentForm = GetPaymentForm(chequeTask);
             // The customer name is cut into at most four 19-character lines; unused lines stay
